@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class AttackTransform : MonoBehaviour
+{
+    [SerializeField]
+    public int priority;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MenuLevelSelectMP : Menu 
+{	
+	void Start()
+	{
+
+	}
+
+	void Update()
+	{
+
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class MenuLevelSelectSP : Menu 
+{
+	void Start()
+	{
+
+	}
+
+	void Update()
+	{
+	
+	}
+}

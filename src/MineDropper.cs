@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class MineDropper : MonoBehaviour
+{
+    [SerializeField]
+    public Transform dropperTransform;
+}

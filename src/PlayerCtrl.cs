@@ -1,0 +1,21 @@
+/*
+ * Each frame moves the object in local space by the negated horizontal and vertical input axes
+ * times 0.1, as a fixed step per frame.
+ */
+using UnityEngine;
+
+public class PlayerCtrl : MonoBehaviour {
+
+  private Transform _tranform;
+
+  private float damping = 0.1f;
+	// Use this for initialization
+	void Start() {
+    _tranform = transform;
+	}
+	
+	// Update is called once per frame
+	void Update() {
+    _tranform.Translate(damping * new Vector3(-Input.GetAxis("Horizontal"), 0, -Input.GetAxis("Vertical")));
+	}
+}

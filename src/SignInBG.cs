@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SignInBG : MonoBehaviour
+{
+    public void Dismiss()
+    {
+        gameObject.SetActive(false);
+    }
+}

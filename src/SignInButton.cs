@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SignInButton : MonoBehaviour
+{
+    void Start ()
+    {
+	
+	}
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class StatsText : MonoBehaviour 
+{
+	[SerializeField] private Text text;
+	
+	void OnEnable()
+	{
+	}
+}
