@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.AI;
-using modeOptions;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Photon;
 using TalroDor.social;
 
 public class GameController : MonoBehaviour

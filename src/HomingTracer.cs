@@ -45,7 +45,7 @@ public class HomingTracer : BulletTracer
             {
                 if (doesHit)
                 {
-                    np.photonView.RPC("HitCheck", np.photonView.owner != null ? np.photonView.owner : PhotonNetwork.masterClient, damage, transform.position, shooter.photonView.viewID, shooter.AiPhotonViewId(), 0.0, PhotonNetwork.time, lastingEffectMask);
+                    np.photonView.RPC("HitCheck", np.photonView.owner != null ? np.photonView.owner : PhotonNetwork.masterClient, damage, transform.position, transform.forward, shooter.photonView.viewID, shooter.AiPhotonViewId(), 0.0, PhotonNetwork.time, lastingEffectMask);
                     PhotonNetwork.SendOutgoingCommands();
                 }
                 if (destroyEffect != null)

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using Torrinex;
 
 public class MenuMatchOverMP : Menu 
 {
@@ -231,7 +230,7 @@ public class MenuMatchOverMP : Menu
 						r.receiveShadows = false;
 						r.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 					}
-					Torrinex.Util.SetLayerRecursively(body.gameObject, LayerMask.NameToLayer("UI"));
+					Util.SetLayerRecursively(body.gameObject, LayerMask.NameToLayer("UI"));
 
 					head.transform.SetParent(trophyBodyParent);
 					head.transform.localPosition = Vector3.up * 1.26f;
@@ -253,7 +252,7 @@ public class MenuMatchOverMP : Menu
 					}
 					head.skipNormalStart = true;
 					head.ShowShootingHead();
-					Torrinex.Util.SetLayerRecursively(head.gameObject, LayerMask.NameToLayer("UI"));
+					Util.SetLayerRecursively(head.gameObject, LayerMask.NameToLayer("UI"));
 				}
 			}
 			dmAnimator.SetTrigger("GetTrophy");

@@ -92,9 +92,10 @@ public class NetworkedProjectile : Photon.MonoBehaviour
         NetworkedPlayer thingHit = c.gameObject.GetComponent<NetworkedPlayer> ();
         if (thingHit != null && !thingHit.photonView.isMine) {
 			// The RPC goes to the hit player's owner, or to the master client when the view has no
-			// owner. It carries this shot's position, its view ID, 0.0 and the send time.
+			// owner. It carries the base shot damage, this shot's position and heading, its view ID, -1
+			// (not a bot), 0.0, the send time and no lasting effect.
 			thingHit.photonView.RPC ("HitCheck", thingHit.photonView.owner != null ? thingHit.photonView.owner : PhotonNetwork.masterClient,
-			                         transform.position, photonView.viewID, 0.0, PhotonNetwork.time);
+			                         PerkManager.defaultHealthRegenSpeed, transform.position, transform.forward, photonView.viewID, -1, 0.0, PhotonNetwork.time, 0);
 
             // This keeps the shot from triggering again on the same player while it flies on.
             Physics.IgnoreCollision (sphereCollider, c, true);

@@ -1,0 +1,4 @@
+public enum CollisionResponse
+{
+    None = 0
+}

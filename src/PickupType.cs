@@ -1,0 +1,4 @@
+public enum PickupType
+{
+    INSTANT_HEALTH
+}

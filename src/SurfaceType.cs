@@ -1,0 +1,8 @@
+public enum SurfaceType
+{
+    Grass,
+    Snow,
+    Sand,
+    Tile,
+    Wood
+}

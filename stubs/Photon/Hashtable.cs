@@ -1,0 +1,21 @@
+// Stand-in for ExitGames.Client.Photon.Hashtable: Photon's property table, a Dictionary of objects
+// whose indexer answers null for a missing key.
+using System;
+using System.Collections.Generic;
+
+namespace ExitGames.Client.Photon
+{
+    public class Hashtable : Dictionary<object, object>
+    {
+        public new object this[object key]
+        {
+            get
+            {
+                object value;
+                TryGetValue(key, out value);
+                return value;
+            }
+            set { base[key] = value; }
+        }
+    }
+}

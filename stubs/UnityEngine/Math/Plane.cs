@@ -1,0 +1,30 @@
+// Stand-in for UnityEngine.Plane: the points p with Dot(normal, p) + distance == 0.
+namespace UnityEngine
+{
+    public struct Plane
+    {
+        public Vector3 normal;
+        public float distance;
+
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            normal = inNormal.normalized;
+            distance = -Vector3.Dot(normal, inPoint);
+        }
+
+        // True when the ray meets the plane in front of its origin; enter is the distance along the ray
+        // (negative behind the origin, 0 when parallel).
+        public bool Raycast(Ray ray, out float enter)
+        {
+            float vdot = Vector3.Dot(ray.direction, normal);
+            float ndot = -Vector3.Dot(ray.origin, normal) - distance;
+            if (Mathf.Approximately(vdot, 0f))
+            {
+                enter = 0f;
+                return false;
+            }
+            enter = ndot / vdot;
+            return enter > 0f;
+        }
+    }
+}
