@@ -676,10 +676,11 @@ public class MatchManager : Photon.PunBehaviour
             {
                 if (this.scoreboardEntries[i].aiPhotonViewId == playerAiPhotonViewId)
                 {
+                    int newXp = this.scoreboardEntries[i].xp + xp;
                     this.photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, (int)ScoreboardOp.UpdateScores,
                         player, playerAiPhotonViewId, (this.scoreboardEntries[i].xp + xp), this.scoreboardEntries[i].kills,
                         this.scoreboardEntries[i].deaths);
-                    if ((this.scoreboardEntries[i].xp >= 10000)
+                    if ((newXp >= 10000)
                         && (!PhotonNetwork.offlineMode)
                         && (PhotonNetwork.room != null)
                         && PhotonNetwork.room.IsOpen)

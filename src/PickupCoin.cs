@@ -50,6 +50,14 @@ public class PickupCoin : Photon.MonoBehaviour {
 		}
 	}
 	
+	// A player touching the coin, or its magnet reaching it, asks the coin's owner for it.
+	void OnTriggerEnter(Collider c) {
+		NetworkedPlayer networkedPlayer = c.gameObject.GetComponentInParent<NetworkedPlayer>();
+		if(!pickedUp && networkedPlayer != null && networkedPlayer.photonView.isMine && networkedPlayer.IsAlive()) {
+			photonView.RPC("PickUp", PhotonTargets.MasterClient, networkedPlayer.photonView.viewID, string.Equals(c.tag, "Magnet"));
+		}
+	}
+
 	[PunRPC]
 	private void PickUp(int playerPhotonViewId, bool magnet) {
 		if(pickedUp || !photonView.isMine)

@@ -57,6 +57,11 @@ public class UIManager : Photon.PunBehaviour
     private const float killReportDuration = 2f;
     private const float killReportSpacing = 40f;
     private const float killReportSpeed = 10f;
+    [SerializeField]
+    private KillReport killReportPrefab;
+    [SerializeField]
+    private Transform killReportParent;
+    private List<KillReport> killReports = new List<KillReport>();
     private NetworkedPlayer topDogPlayer;
 
     private static UIManager instance;
@@ -77,6 +82,36 @@ public class UIManager : Photon.PunBehaviour
     [PunRPC]
     public void ReportKill(PhotonPlayer killer, int killerAiPhotonViewId, PhotonPlayer killee, int killeeAiPhotonViewId, int killType)
     {
+        KillReport report = Instantiate(killReportPrefab, killReportParent);
+        report.SetContents(EntryName(killer, killerAiPhotonViewId), EntryName(killee, killeeAiPhotonViewId), (KillType)killType);
+        killReports.Insert(0, report);
+        StartCoroutine(ShowKillReport(report));
+    }
+
+    private string EntryName(PhotonPlayer player, int aiPhotonViewId)
+    {
+        foreach (ScoreboardEntry entry in MatchManager.Instance().ScoresList())
+        {
+            if (entry.player == player && entry.aiPhotonViewId == aiPhotonViewId)
+            {
+                return entry.name;
+            }
+        }
+        return player != null ? player.name : string.Empty;
+    }
+
+    // The newest report stands at the top; older ones slide down a row each and go after their duration.
+    private IEnumerator ShowKillReport(KillReport report)
+    {
+        Transform row = report.transform;
+        for (float shown = 0f; shown < killReportDuration; shown += Time.deltaTime)
+        {
+            Vector3 slot = Vector3.down * killReportSpacing * killReports.IndexOf(report);
+            row.localPosition = Vector3.Lerp(row.localPosition, slot, killReportSpeed * Time.deltaTime);
+            yield return new WaitForEndOfFrame();
+        }
+        killReports.Remove(report);
+        Destroy(report.gameObject);
     }
 
     public static UIManager Instance()

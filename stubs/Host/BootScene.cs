@@ -116,12 +116,15 @@ namespace Host
             {
                 over.Set(text, Label(text, m));
             }
+            // The results animation: the trophy award ends by showing the results, as the no-trophy path does at once.
+            Animator results = over.gameObject.Add<Animator>();
+            results.AddEvent("GetTrophy", 2f, "DoResultsMenu");
             GameObject picture = Obj("PictureButton", m);
             picture.Add<Button>();
             picture.Add<ShareButton>();
             GameObject rate = Obj("RateUsButton", m);
             rate.Add<StorePageButton>();
-            over.Set("playAgainButtons", new[] { Obj("PlayAgainButton", m).Add<Button>() }).Set("pictureButton", picture.Add<Animator>()).Set("RateUsButton", rate)
+            over.Set("playAgainButtons", new[] { Obj("PlayAgainButton", m).Add<Button>() }).Set("pictureButton", picture.Add<Animator>()).Set("dmAnimator", results).Set("RateUsButton", rate)
                 .Set("trophies", Objs("Trophy", m, 3)).Set("trophyTitles", Objs("TrophyTitle", m, 3)).Set("lootBox", Crate(m)).Set("coinDingerObj", Dinger(m));
             Obj("HomeButton", m).Add<MenuSwitchButton>().Set("menuType", MenuType.START).Set("leaveMatch", true);
             Obj("LeaderboardButton", m).Add<Button>().gameObject.Add<OpenLeaderboard>();
@@ -147,7 +150,7 @@ namespace Host
             store.coinPack1Text = Label("CoinPack1Price", storeCanvas);
             store.coinPack2Text = Label("CoinPack2Price", storeCanvas);
             store.coinPack2Images = new[] { Obj("CoinPack2", storeCanvas).Add<Image>(), Obj("CoinPack2NoAds", storeCanvas).Add<Image>() };
-            store.coinUIs = new[] { startCoins, characterCoins };
+            store.coinUIs = new[] { startCoins, characterCoins, (Text)Host.Build.Get(over, "coinsText") };
             store.Set("canvas", storeCanvas);
 
             PromoButton promo = Obj("PromoButton").Add<PromoButton>();

@@ -9,6 +9,7 @@ namespace UnityEngine
     {
         internal GameObject gameObjectRef;
         internal bool awoken;
+        internal bool filled;
         internal bool started;
         internal bool enableCalled;
 

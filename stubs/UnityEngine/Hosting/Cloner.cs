@@ -173,9 +173,10 @@ namespace UnityEngine.Hosting
                 }
                 return copy;
             }
-            if (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
+            if (t.IsValueType || t.IsDefined(typeof(SerializableAttribute), false))
             {
-                object copy = t.IsValueType ? value : Activator.CreateInstance(t, true);
+                object copy = t.IsValueType ? value : t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
                     if (f.IsNotSerialized)

@@ -59,7 +59,12 @@ namespace UnityEngine.Hosting
             buildDepth++;
             try
             {
-                return build();
+                GameObject go = build();
+                foreach (MonoBehaviour mb in go.GetComponentsInChildren<MonoBehaviour>(true))
+                {
+                    Placeholders.Fill(mb);
+                }
+                return go;
             }
             finally
             {
@@ -78,6 +83,13 @@ namespace UnityEngine.Hosting
             {
                 Component[] batch = pendingAwake.ToArray();
                 pendingAwake.Clear();
+                foreach (Component c in batch)
+                {
+                    if (!c.destroyed)
+                    {
+                        Placeholders.Fill(c);
+                    }
+                }
                 foreach (Component c in batch)
                 {
                     if (!c.destroyed && c.gameObject.activeInHierarchy)
@@ -330,22 +342,44 @@ namespace UnityEngine.Hosting
             }
         }
 
+        // As the engine does: OnDisable, then OnDestroy, for the whole hierarchy while it is still whole.
         private static void DestroyGameObject(GameObject go)
         {
-            foreach (Component c in go.components.ToArray())
+            List<GameObject> all = AllObjects(go);
+            foreach (GameObject g in all)
             {
-                if (!(c is Transform))
+                Array.ForEach(g.components.ToArray(), Disable);
+            }
+            foreach (GameObject g in all)
+            {
+                foreach (Component c in g.components.ToArray())
                 {
-                    DestroyComponent(c);
+                    if (c is MonoBehaviour mb && !c.destroyed)
+                    {
+                        mb.StopAllCoroutines();
+                        if (c.awoken)
+                        {
+                            Messages.Send(mb, "OnDestroy", null, false);
+                        }
+                    }
                 }
             }
+            foreach (GameObject g in all)
+            {
+                g.components.ForEach(c => c.destroyed = true);
+                g.destroyed = true;
+                objects.Remove(g);
+            }
+        }
+
+        private static List<GameObject> AllObjects(GameObject go)
+        {
+            List<GameObject> list = new List<GameObject> { go };
             foreach (Transform child in go.transform.children.ToArray())
             {
-                DestroyGameObject(child.gameObject);
+                list.AddRange(AllObjects(child.gameObject));
             }
-            go.transform.destroyed = true;
-            go.destroyed = true;
-            objects.Remove(go);
+            return list;
         }
 
         private static void DestroyComponent(Component c)
@@ -504,6 +538,7 @@ namespace UnityEngine.Hosting
             Resources.Clear();
             PhotonNetwork.ResetStandIn();
             Input.Reset();
+            UnityEngine.AI.NavMesh.ClearWalkable();
             Animator.ClearEvents();
             AudioListener.volume = 1f;
             AudioSource.Played.Clear();

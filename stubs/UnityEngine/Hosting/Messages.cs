@@ -75,7 +75,7 @@ namespace UnityEngine.Hosting
             return true;
         }
 
-        internal static bool Fits(ParameterInfo[] ps, object[] args)
+        public static bool Fits(ParameterInfo[] ps, object[] args)
         {
             if (ps.Length != args.Length)
             {

@@ -40,10 +40,11 @@ namespace UnityEngine.Hosting
 
         internal static void Fill(Component owner)
         {
-            if (!(owner is MonoBehaviour))
+            if (!(owner is MonoBehaviour) || owner.filled)
             {
                 return;
             }
+            owner.filled = true;
             foreach (FieldInfo f in Fields(owner.GetType(), typeof(MonoBehaviour)))
             {
                 if (!IsSerialized(f) || f.IsDefined(typeof(HideInInspector), true) || !typeof(Object).IsAssignableFrom(f.FieldType))

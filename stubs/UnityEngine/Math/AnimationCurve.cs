@@ -4,6 +4,7 @@ using System;
 
 namespace UnityEngine
 {
+    [Serializable]
     public class AnimationCurve
     {
         private Keyframe[] m_Keys;
