@@ -76,9 +76,12 @@ namespace Host
             MethodInfo method = null;
             foreach (MethodInfo m in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                if (m.Name == methodName && Messages.Fits(m.GetParameters(), args))
+                ParameterInfo[] ps = m.GetParameters();
+                object[] converted = ps.Length == 1 && ps[0].ParameterType.IsEnum && arg is int ? new[] { Enum.ToObject(ps[0].ParameterType, arg) } : args;
+                if (m.Name == methodName && Messages.Fits(ps, converted))
                 {
                     method = m;
+                    args = converted;
                 }
             }
             if (method == null)
