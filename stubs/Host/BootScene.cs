@@ -225,11 +225,11 @@ namespace Host
             return new PerkManager.PerkDefinition { type = type, stackable = stackLimit > 0, stackLimit = stackLimit, weight = weight, description = description, icon = new Sprite { name = type.ToString() } };
         }
 
-        /// <summary>A remote address of the game's, moved to the GAME_BASE_URL setting (--base-url) when it is set.</summary>
+        /// <summary>A remote address of the game's, pointed at this machine: the GAME_BASE_URL setting (--base-url), by default http://localhost:8765.</summary>
         private static string Remote(string url)
         {
             string root = Environment.GetEnvironmentVariable("GAME_BASE_URL");
-            return string.IsNullOrEmpty(root) ? url : root.TrimEnd('/') + new Uri(url).AbsolutePath;
+            return (string.IsNullOrEmpty(root) ? "http://localhost:8765" : root.TrimEnd('/')) + new Uri(url).AbsolutePath;
         }
     }
 }

@@ -105,43 +105,35 @@ namespace UnityEngine
         {
         }
 
-        internal virtual bool IsEnabledForMessages
+        /// <summary>The enabled flag of the components that have one (Behaviour, Collider, Renderer); the engine's hooks follow it.</summary>
+        internal bool enabledState = true;
+
+        internal bool IsEnabledForMessages
         {
-            get { return true; }
+            get { return enabledState; }
+        }
+
+        internal void SetEnabledState(bool value)
+        {
+            if (enabledState != value)
+            {
+                enabledState = value;
+                Engine.EnabledChanged(this);
+            }
         }
     }
 
     public class Behaviour : Component
     {
-        private bool enabledFlag = true;
-
         public bool enabled
         {
-            get { return enabledFlag; }
-            set
-            {
-                if (enabledFlag == value)
-                {
-                    return;
-                }
-                enabledFlag = value;
-                Engine.EnabledChanged(this);
-            }
-        }
-
-        internal void SetEnabledSilently(bool value)
-        {
-            enabledFlag = value;
+            get { return enabledState; }
+            set { SetEnabledState(value); }
         }
 
         public bool isActiveAndEnabled
         {
-            get { return enabledFlag && gameObjectRef != null && gameObjectRef.activeInHierarchy; }
-        }
-
-        internal override bool IsEnabledForMessages
-        {
-            get { return enabledFlag; }
+            get { return enabledState && gameObjectRef != null && gameObjectRef.activeInHierarchy; }
         }
     }
 }

@@ -76,10 +76,7 @@ namespace UnityEngine.Hosting
                     continue;
                 }
                 Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
-                if (c is Behaviour b)
-                {
-                    ((Behaviour)copy).SetEnabledSilently(b.enabled);
-                }
+                copy.enabledState = c.enabledState;
                 dst.Attach(copy);
                 map[c] = copy;
                 pairs.Add(new KeyValuePair<Component, Component>(c, copy));

@@ -8,25 +8,12 @@ namespace UnityEngine
 {
     public abstract class Collider : Component
     {
-        private bool enabledFlag = true;
         public bool isTrigger;
 
         public bool enabled
         {
-            get { return enabledFlag; }
-            set
-            {
-                if (enabledFlag != value)
-                {
-                    enabledFlag = value;
-                    Engine.EnabledChanged(this);
-                }
-            }
-        }
-
-        internal override bool IsEnabledForMessages
-        {
-            get { return enabledFlag; }
+            get { return enabledState; }
+            set { SetEnabledState(value); }
         }
 
         /// <summary>The world-space box around the shape.</summary>

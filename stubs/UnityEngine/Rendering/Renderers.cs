@@ -20,27 +20,14 @@ namespace UnityEngine
     public abstract class Renderer : Component
     {
         private static Material defaultMaterial;
-        private bool enabledFlag = true;
         private Material shared = DefaultMaterial();
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true;
 
         public bool enabled
         {
-            get { return enabledFlag; }
-            set
-            {
-                if (enabledFlag != value)
-                {
-                    enabledFlag = value;
-                    Engine.EnabledChanged(this);
-                }
-            }
-        }
-
-        internal override bool IsEnabledForMessages
-        {
-            get { return enabledFlag; }
+            get { return enabledState; }
+            set { SetEnabledState(value); }
         }
 
         public Material sharedMaterial
