@@ -20,6 +20,14 @@ public static class EasyTouch
     public static event Action<Gesture> On_Swipe;
     public static event Action<Gesture> On_TouchUp;
 
+    /// <summary>Forgets the handlers, as a new start of the program does.</summary>
+    internal static void Reset()
+    {
+        On_TouchStart = null;
+        On_Swipe = null;
+        On_TouchUp = null;
+    }
+
     /// <summary>A touch of a finger at a normalized screen position; phase is "down", "move" or "up".</summary>
     public static void RaiseTouch(int finger, float x, float y, string phase)
     {

@@ -88,7 +88,7 @@ namespace Host
             Obj("PlayerCount", s).Add<PlayerCount>();
             Obj("LeaderboardsButton", s).Add<LeaderboardsButton>();
             Obj("MoreGamesButton", s).Add<OpenMoreGames>();
-            Obj("SupportButton", s).Add<SendEmailToSupport>().appName = "Guns.io";
+            Obj("SupportButton", s).Add<SendEmailToSupport>();
             Obj("OnlineMode", s, false).Add<OnlineMode>();
             Obj("OfflineMode", s, false).Add<OfflineMode>();
 
@@ -125,7 +125,10 @@ namespace Host
             GameObject rate = Obj("RateUsButton", m);
             rate.Add<StorePageButton>();
             over.Set("playAgainButtons", new[] { Obj("PlayAgainButton", m).Add<Button>() }).Set("pictureButton", picture.Add<Animator>()).Set("dmAnimator", results).Set("RateUsButton", rate)
-                .Set("trophies", Objs("Trophy", m, 3)).Set("trophyTitles", Objs("TrophyTitle", m, 3)).Set("lootBox", Crate(m)).Set("coinDingerObj", Dinger(m));
+                .Set("trophies", Objs("Trophy", m, 3)).Set("trophyTitles", Objs("TrophyTitle", m, 3)).Set("lootBox", Crate(m)).Set("coinDingerObj", Dinger(m))
+                .Set("rewardedAdButton", Obj("RewardedAdButton", m, false)).Set("freeCoinsButton", Obj("FreeCoinsButton", m, false)).Set("lootBoxButton", Obj("LootBoxButton", m, false));
+            // The offers start hidden: the results show the one that applies.
+            over.noAdsButton = Obj("NoAdsButton", m, false);
             Obj("HomeButton", m).Add<MenuSwitchButton>().Set("menuType", MenuType.START).Set("leaveMatch", true);
             Obj("LeaderboardButton", m).Add<Button>().gameObject.Add<OpenLeaderboard>();
             Obj("PostScoreButton", m).Add<Button>().gameObject.Add<PostScore>();

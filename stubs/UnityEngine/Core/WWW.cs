@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.WWW: a real HTTP GET (a file:// address reads the file) run in the
-// background; a coroutine that yields it resumes once isDone. Images are not decoded.
+// Stand-in for UnityEngine.WWW: a real HTTP GET run in the background (a file:// address reads the
+// file at once); a coroutine that yields it resumes once isDone. Images are not decoded.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -55,7 +55,7 @@ namespace UnityEngine
                 Uri uri = new Uri(address);
                 if (uri.IsFile)
                 {
-                    data = await File.ReadAllBytesAsync(uri.LocalPath);
+                    data = File.ReadAllBytes(uri.LocalPath);
                     return;
                 }
                 using (HttpResponseMessage response = await client.GetAsync(uri))

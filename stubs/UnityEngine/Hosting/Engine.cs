@@ -538,6 +538,7 @@ namespace UnityEngine.Hosting
             Resources.Clear();
             PhotonNetwork.ResetStandIn();
             Input.Reset();
+            global::EasyTouch.Reset();
             UnityEngine.AI.NavMesh.ClearWalkable();
             Animator.ClearEvents();
             AudioListener.volume = 1f;
