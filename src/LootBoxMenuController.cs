@@ -1,7 +1,6 @@
 /*
  * The prize crate. Open draws a head or body with PrefabFactory.RandomHeadOrBodyId (parts not yet
  * owned are far likelier), marks it owned under its id in PlayerPrefs and shows it with its name.
- * Close hides the crate again.
  */
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,10 +42,5 @@ public class LootBoxMenuController : MonoBehaviour
 			Util.SetLayerRecursively(prize.gameObject, LayerMask.NameToLayer("UI"));
 		}
 		prizeText.text = (owned ? "Again: " : "New: ") + id;
-	}
-
-	public void Close()
-	{
-		gameObject.SetActive(false);
 	}
 }
