@@ -108,11 +108,6 @@ namespace UnityEngine
         /// <summary>The enabled flag of the components that have one (Behaviour, Collider, Renderer); the engine's hooks follow it.</summary>
         internal bool enabledState = true;
 
-        internal bool IsEnabledForMessages
-        {
-            get { return enabledState; }
-        }
-
         internal void SetEnabledState(bool value)
         {
             if (enabledState != value)

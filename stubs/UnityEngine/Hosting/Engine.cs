@@ -211,7 +211,7 @@ namespace UnityEngine.Hosting
                     Messages.Send(mb, "Awake", null, false);
                 }
             }
-            if (!c.destroyed && !c.enableCalled && c.IsEnabledForMessages && c.gameObject.activeInHierarchy)
+            if (!c.destroyed && !c.enableCalled && c.enabledState && c.gameObject.activeInHierarchy)
             {
                 c.enableCalled = true;
                 c.EngineEnable();
@@ -239,20 +239,20 @@ namespace UnityEngine.Hosting
         internal static List<GameObject> ActiveSubtree(GameObject root)
         {
             List<GameObject> list = new List<GameObject>();
-            Collect(root, list);
+            Collect(root, list, false);
             return list;
         }
 
-        private static void Collect(GameObject go, List<GameObject> list)
+        private static void Collect(GameObject go, List<GameObject> list, bool includeInactive)
         {
-            if (!go.activeInHierarchy)
+            if (!includeInactive && !go.activeInHierarchy)
             {
                 return;
             }
             list.Add(go);
             foreach (Transform child in go.transform.children.ToArray())
             {
-                Collect(child.gameObject, list);
+                Collect(child.gameObject, list, includeInactive);
             }
         }
 
@@ -301,7 +301,7 @@ namespace UnityEngine.Hosting
             {
                 return;
             }
-            if (c.IsEnabledForMessages)
+            if (c.enabledState)
             {
                 Wake(c);
             }
@@ -345,24 +345,15 @@ namespace UnityEngine.Hosting
         // As the engine does: OnDisable, then OnDestroy, for the whole hierarchy while it is still whole.
         private static void DestroyGameObject(GameObject go)
         {
-            List<GameObject> all = AllObjects(go);
+            List<GameObject> all = new List<GameObject>();
+            Collect(go, all, true);
             foreach (GameObject g in all)
             {
                 Array.ForEach(g.components.ToArray(), Disable);
             }
             foreach (GameObject g in all)
             {
-                foreach (Component c in g.components.ToArray())
-                {
-                    if (c is MonoBehaviour mb && !c.destroyed)
-                    {
-                        mb.StopAllCoroutines();
-                        if (c.awoken)
-                        {
-                            Messages.Send(mb, "OnDestroy", null, false);
-                        }
-                    }
-                }
+                Array.ForEach(g.components.ToArray(), SendDestroy);
             }
             foreach (GameObject g in all)
             {
@@ -372,16 +363,6 @@ namespace UnityEngine.Hosting
             }
         }
 
-        private static List<GameObject> AllObjects(GameObject go)
-        {
-            List<GameObject> list = new List<GameObject> { go };
-            foreach (Transform child in go.transform.children.ToArray())
-            {
-                list.AddRange(AllObjects(child.gameObject));
-            }
-            return list;
-        }
-
         private static void DestroyComponent(Component c)
         {
             if (c.destroyed)
@@ -389,7 +370,13 @@ namespace UnityEngine.Hosting
                 return;
             }
             Disable(c);
-            if (c is MonoBehaviour mb)
+            SendDestroy(c);
+            c.destroyed = true;
+        }
+
+        private static void SendDestroy(Component c)
+        {
+            if (c is MonoBehaviour mb && !c.destroyed)
             {
                 mb.StopAllCoroutines();
                 if (c.awoken)
@@ -397,7 +384,6 @@ namespace UnityEngine.Hosting
                     Messages.Send(mb, "OnDestroy", null, false);
                 }
             }
-            c.destroyed = true;
         }
 
         internal static void RequestSceneLoad(string name)
