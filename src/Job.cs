@@ -1,6 +1,8 @@
 /*
  * Runs a routine as a coroutine on CoroutineManager.instance, so it goes on whatever becomes of
- * the object that made the job, until it ends or Kill stops it.
+ * the object that made the job, until it ends or Kill stops it. The routine takes its first step
+ * on the frame after the job is made, so whoever makes it can store it first, and a job killed
+ * before then never runs.
  */
 using System.Collections;
 using UnityEngine;
@@ -15,7 +17,16 @@ public class Job
         if (start)
         {
             runner = CoroutineManager.instance;
-            coroutine = runner.StartCoroutine(routine);
+            coroutine = runner.StartCoroutine(FromNextFrame(routine));
+        }
+    }
+
+    private static IEnumerator FromNextFrame(IEnumerator routine)
+    {
+        yield return null;
+        while (routine.MoveNext())
+        {
+            yield return routine.Current;
         }
     }
 

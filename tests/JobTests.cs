@@ -286,6 +286,12 @@ namespace Game.Tests
                 foreach (AIController bot in Object.FindObjectsOfType<AIController>())
                 {
                     states.Add(bot.state.name);
+                    // A state that was left holds no jobs: SimpleFSM killed them on the way out.
+                    foreach (string name in new[] { "idleState", "wanderState", "attackState", "retreatState", "fleeState", "healState", "deadState" })
+                    {
+                        SimpleFSM.State other = (SimpleFSM.State)bot.Get(name);
+                        Assert.True(other == bot.state || other.jobs.Count == 0, bot.state.name + " with jobs left in " + other.name);
+                    }
                 }
                 return MatchManager.Instance().ScoresList().Any(e => e.aiPhotonViewId >= 0 && e.kills > 0);
             }, 1200);
@@ -306,16 +312,16 @@ namespace Game.Tests
             ShootABot();
             PickupCoin coin = null;
             Until(() => (coin = Object.FindObjectOfType<PickupCoin>()) != null, 10);
-            Run("touch 0 0.25 0.5 down");
             Until(() =>
             {
-                if (coin != null)
+                // Coins roll faster than a player runs, and a bot may take one first: the player
+                // is set down on the coin, or on the next one dropped.
+                if (coin != null || (coin = Object.FindObjectOfType<PickupCoin>()) != null)
                 {
-                    Stick(0, coin.transform.position);
+                    NetworkedPlayer.myPlayer.transform.position = coin.transform.position;
                 }
                 return MenuMatchOverMP.coinsCollected > 0;
-            }, 400);
-            Run("touch 0 0.25 0.5 up");
+            }, 1200);
 
             EndGame();
             Until(() => GameController.numCoins == 41, 300);
