@@ -2,7 +2,8 @@
  * The standard tracer prefab's component and the base of the seeking tracers. FireEffect copies a
  * shot's descriptor onto it, then calls Init and Cast. Each frame it flies along its forward at
  * its speed, casting a ray over the step: a wall (layer 10) stops it, or turns it once with
- * ricochet; a living player other than its shooter is hit, and a piercing tracer goes on through.
+ * ricochet; a living player other than its shooter is hit; a piercing tracer goes on through
+ * players and walls.
  * Only the copy that does hits (the authority's) sends HitCheck and explosion damage; every copy
  * shows the impacts. Stopped or past its range, it goes back to its pool after timeToLive.
  */
@@ -111,7 +112,7 @@ public class BulletTracer : MonoBehaviour
             if (hit.collider.gameObject.layer == worldLayer)
             {
                 bool turn = ricochet && !ricocheted;
-                Impact(point, dir, false, false, turn);
+                Impact(point, dir, false, piercing && !turn, turn);
                 if (turn)
                 {
                     dir = Vector3.Reflect(dir, hit.normal);
@@ -119,7 +120,7 @@ public class BulletTracer : MonoBehaviour
                     transform.rotation = Quaternion.LookRotation(dir);
                     ricocheted = true;
                 }
-                else
+                else if (!piercing)
                 {
                     Stop(point, 1);
                 }

@@ -587,6 +587,12 @@ public class NetworkedPlayer : Photon.PunBehaviour
     
     public float TrySpecial()
     {
+        if (specialCoolingDown)
+        {
+            return 0;
+        }
+        specialCoolingDown = true;
+        StartCoroutine(ClearSpecialCooldown(aimIndicatorScaleSpeed));
         return aimIndicatorScaleSpeed;
     }
 

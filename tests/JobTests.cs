@@ -503,6 +503,13 @@ namespace Game.Tests
             Assert.Equal(0f, meter.fillAmount);
             Frames(60);
             Assert.InRange(meter.fillAmount, 0.09f, 0.11f);
+            // A press while cooling down is refused; once the meter is full, one is taken again.
+            Run("press SpecialButton.OnPressed");
+            Assert.InRange(meter.fillAmount, 0.09f, 0.11f);
+            Frames(560);
+            Assert.Equal(1f, meter.fillAmount);
+            Run("press SpecialButton.OnPressed");
+            Assert.Equal(0f, meter.fillAmount);
         }
     }
 }

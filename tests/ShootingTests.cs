@@ -137,7 +137,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShotStopsAtAWallUnlessItRicochets()
+        public void ShotStopsAtAWallUnlessItRicochetsOrPierces()
         {
             Engine.Build(() =>
             {
@@ -147,6 +147,7 @@ namespace Game.Tests
                 wall.size = new Vector3(20f, 2f, 0.2f);
             });
             AIPlayer target = Bot(6f, 0f);
+            AIPlayer behind = Bot(6f, 6f);
             FireEffect.StandardAttackDescriptor shot = Shot();
             Shoot(shot, 45f);
 
@@ -156,6 +157,13 @@ namespace Game.Tests
             shot.ricochet = true;
             Frames(60);
             Assert.Equal(0.75f, target.health, 3);
+            Assert.Equal(1f, behind.health);
+
+            shot.ricochet = false;
+            shot.piercing = true;
+            Frames(60);
+            Assert.Equal(0.75f, target.health, 3);
+            Assert.Equal(0.75f, behind.health, 3);
         }
 
         [Fact]

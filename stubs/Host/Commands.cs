@@ -146,7 +146,7 @@ namespace Host
             throw new ArgumentException("No type " + name);
         }
 
-        /// <summary>Prints the loaded scene, the open menu and every active Text as path: text.</summary>
+        /// <summary>Prints the loaded scene, the open menu and every active Text and InputField as path: text.</summary>
         public void Dump()
         {
             output.WriteLine("scene: " + Engine.ActiveScene);
@@ -155,6 +155,10 @@ namespace Host
             foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
             {
                 output.WriteLine(PathOf(text.transform) + ": " + text.text);
+            }
+            foreach (InputField field in UnityEngine.Object.FindObjectsOfType<InputField>())
+            {
+                output.WriteLine(PathOf(field.transform) + ": " + field.text);
             }
         }
 
