@@ -359,7 +359,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PrizeCrateCostsAHundredCoinsAndUnlocksAPartAndAHeadCanBeChosen()
+        public void PrizeCrateCostsAHundredCoinsAndUnlocksAPartAndAHeadAndABodyCanBeChosen()
         {
             PlayerPrefs.SetInt("numCoins", 150);
             PlayerPrefs.Save();
@@ -381,6 +381,17 @@ namespace Game.Tests
             Frames(1);
             Assert.Equal((string)entry.Get("id"), PlayerPrefs.GetString("selectedHead"));
             Assert.Equal((string)entry.Get("id"), ((Transform)SoldierStand.Instance().Get("bodyParent")).GetComponentInChildren<Head>().id);
+
+            Body[] bodies = Object.FindObjectOfType<Carousel>().GetComponentsInChildren<Body>();
+            Run("press Carousel.OnEntryPressed " + Array.FindIndex(bodies, b => !b.IsUnlocked()));
+            Assert.False(PlayerPrefs.HasKey("selectedBody"));
+            string chosen = bodies.First(b => b.IsUnlocked() && b.id != Body.SelectedBodyId()).id;
+            Run("press Carousel.OnEntryPressed " + Array.FindIndex(bodies, b => b.id == chosen));
+            Frames(1);
+            Assert.Equal(chosen, ((Transform)SoldierStand.Instance().Get("bodyParent")).GetComponentInChildren<Body>().id);
+            Run("press MenusManager.OpenMenu 0", "press MenuSwitchButton.OnClick");
+            Until(() => NetworkedPlayer.myPlayer != null && NetworkedPlayer.myPlayer.IsAlive(), 300);
+            Assert.Equal(chosen, NetworkedPlayer.myPlayer.GetBody().id);
         }
 
         [Fact]
