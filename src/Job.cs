@@ -24,10 +24,7 @@ public class Job
     private static IEnumerator FromNextFrame(IEnumerator routine)
     {
         yield return null;
-        while (routine.MoveNext())
-        {
-            yield return routine.Current;
-        }
+        yield return routine;
     }
 
     public void Kill()
