@@ -83,6 +83,8 @@ public class AIController : SimpleFSM {
             lastTargetChange = Time.time;
             preferredDistance = Random.Range(3f, 8f);
         }
+        // A switch refused by the cooldown leaves the aim on the kept target.
+        if (this.target != target) return;
 
         /* Tell the AIPlayer about the lock change */
         if (aiPlayer != null) {

@@ -78,6 +78,8 @@ public class AdController : MonoBehaviour
 	        }
 	        if (adState.Equals("failed"))
 	        {
+				inAd = false;
+				Debug.Log("WIZZZZ: inAd = false");
 				if(PlayerPrefs.HasKey("sound"))
 				{
 					if(PlayerPrefs.GetInt("sound") == 1)

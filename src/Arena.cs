@@ -208,12 +208,13 @@ public class Arena : Photon.PunBehaviour {
 
         PickupXP curXP;
 
-        int numRows = Mathf.CeilToInt(1.0f / xIncrAmt);
-        int numCols = Mathf.CeilToInt(1.0f / zIncrAmt);
+        // The loops include both edges, so a side of n whole steps has n + 1 points.
+        int numRows = Mathf.FloorToInt(1.0f / xIncrAmt) + 1;
+        int numCols = Mathf.FloorToInt(1.0f / zIncrAmt) + 1;
         xpGrid = new PickupXP[numRows, numCols];
-        for (float x = 0; x <= 1.0f; x += xIncrAmt) {
+        for (float x = 0; x <= 1.0f && curXInd < numRows; x += xIncrAmt) {
             curZInd = 0; // reset z
-            for (float z = 0; z <= 1.0f; z += zIncrAmt) {
+            for (float z = 0; z <= 1.0f && curZInd < numCols; z += zIncrAmt) {
                 curPos = origin + Vector3.Lerp(Vector3.zero, xBasis, x) + Vector3.Lerp(Vector3.zero, zBasis, z); // vector interpolation
                 if (NavMesh.SamplePosition(curPos, out hit, 0.1f, NavMesh.AllAreas)) { // if the pickup is on the nav mesh.
                     curXP = Instantiate(xpPickupPrefab, origin + Vector3.Lerp(Vector3.zero, xBasis, x) + Vector3.Lerp(Vector3.zero, zBasis, z), Quaternion.identity);

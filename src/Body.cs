@@ -34,6 +34,7 @@ public class Body : BodyPart
 	private Transform aimUpPivot;
 
 	private bool isBlue;
+	private Coroutine tintRoutine;
 	private bool stepTick;
 
 	public enum Sex {
@@ -346,7 +347,8 @@ public class Body : BodyPart
 
 	public void Blueify(float overTime) {
 		if (!isBlue) {
-			StartCoroutine(BlueifyOverTime(overTime));
+			if (tintRoutine != null) { StopCoroutine(tintRoutine); }
+			tintRoutine = StartCoroutine(BlueifyOverTime(overTime));
 			isBlue = true;
 		}
 	}
@@ -371,7 +373,9 @@ public class Body : BodyPart
 			yield return new WaitForEndOfFrame();
 		}
 		foreach (MeshRenderer meshRenderer in meshRenderers) {
-			meshRenderer.material.color = Color.cyan;
+			if (meshRenderer != null) {
+				meshRenderer.material.color = Color.cyan;
+			}
 		}
 	}
 
@@ -384,7 +388,8 @@ public class Body : BodyPart
 
 	public void UnBlueify(float overTime) {
 		if (isBlue) {
-			StartCoroutine(UnBlueifyOverTime(overTime));
+			if (tintRoutine != null) { StopCoroutine(tintRoutine); }
+			tintRoutine = StartCoroutine(UnBlueifyOverTime(overTime));
 			isBlue = false;
 		}
 	}
@@ -409,7 +414,9 @@ public class Body : BodyPart
 			yield return new WaitForEndOfFrame();
 		}
 		foreach (MeshRenderer meshRenderer in meshRenderers) {
-			meshRenderer.material.color = Color.white;
+			if (meshRenderer != null) {
+				meshRenderer.material.color = Color.white;
+			}
 		}
 	}
 

@@ -33,7 +33,7 @@ public class CoroutineManager : MonoBehaviour
 
 
 
-    void onApplicationQuit()
+    void OnApplicationQuit()
     {
         _instance = null;
     }

@@ -134,6 +134,7 @@ public class FireEffect : MonoBehaviour {
                 if ((standardAttackDescriptor == null && !isSpecial) || (specialAttackDescriptor == null && isSpecial)) {
                     //still waiting for specifications
                     nextTracer = Time.time + 1f;
+                    return;
                 }
                 // The standard descriptor is needed even during a special, because the sound
                 // settings below read it.

@@ -35,6 +35,13 @@ public class HeadPanel : MonoBehaviour
             if (populateJob != null) // in the case that we are partially populated and switch enabled
             {
                 populateJob.Kill();
+                foreach (Transform child in entryParent)
+                {
+                    if (child != entryProto.transform)
+                    {
+                        Destroy(child.gameObject);
+                    }
+                }
             }
             populateJob = new Job(Populate(), true);
         }

@@ -136,7 +136,7 @@ public class HeadPanelEntry : MonoBehaviour
             SoldierStand.Instance().Repopulate();
             SoundManager.PlaySound2D(GameSound.PerkSelect_Other, 1.0f);
             headPanel.gameObject.SetActive(false);
-            foreach (HeadPanelEntry entry in headPanel.GetComponentsInChildren<HeadPanelEntry>())
+            foreach (HeadPanelEntry entry in headPanel.GetComponentsInChildren<HeadPanelEntry>(true))
             {
                 entry.Deselect();
             }

@@ -94,7 +94,7 @@ public class InputManager : MonoBehaviour
 
     public void Reset()
     {
-        attackStart = fireInput = moveStart = curMove = Vector2.zero;
+        attackStart = curAttack = fireInput = moveStart = curMove = Vector2.zero;
         leftThumb.SetActive(false);
         leftOrigin.SetActive(false);
         rightThumb.SetActive(false);

@@ -307,7 +307,7 @@ public class MatchManager : Photon.PunBehaviour
     {
         if ((this.numRealPlayers + this.numFakePlayers) <= 1)
         {
-            this.CreateAIs(UnityEngine.Random.Range(1, 2));
+            this.CreateAIs(UnityEngine.Random.Range(1, 3));
 
         }
     }

@@ -281,6 +281,11 @@ public class MenuMatchOverMP : Menu
 			lootBoxButton.SetActive(false);
 		}else
 		{
+			// Nothing from an earlier run stays shown; the branches below show what this run offers.
+			noAdsButton.SetActive(false);
+			rewardedAdButton.SetActive(false);
+			freeCoinsButton.SetActive(false);
+			lootBoxButton.SetActive(false);
 			if(AdController.noAds == 0 && (doInterstitial || numRuns % 4 == 0))
 			{
 				AdController.Instance().ShowInterstitialAd();

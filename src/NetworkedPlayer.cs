@@ -540,8 +540,6 @@ public class NetworkedPlayer : Photon.PunBehaviour
             
             foreach (KeyValuePair<PerkType, int> kvp in activePerks)
             {
-                photonView.RPC("ApplyPerk", newPlayer, (int)kvp.Key, kvp.Value, false);
-
                 perkTypes.Add(kvp.Key);
                 perkLevels.Add(kvp.Value);
             }
@@ -2004,7 +2002,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             moveOffset = Vector3.zero;
         }
         
-        if (fireInput == Vector2.zero || Time.time <= nextFire)
+        if (fireInput == Vector2.zero)
         {
             aimIndicator.SetActive(false);
             aimIndicator.transform.localScale = aimIndicatorHiddenScale;

@@ -4,7 +4,8 @@
  * Each copy then either waits before launching or starts partway along its path, and it moves at a
  * fixed speed through its Rigidbody. Only the owning copy reacts to triggers: it reports player
  * hits to that player's owner and makes the shot explode everywhere when it touches anything else.
- * Every copy destroys itself locally three seconds after Awake.
+ * The owner's copy is destroyed through the network three seconds after Awake or when it
+ * explodes, so the room forgets it; other copies destroy themselves locally.
  */
 using UnityEngine;
 
@@ -64,7 +65,17 @@ public class NetworkedProjectile : Photon.MonoBehaviour
 
     [PunRPC]
     void Explode(){
-        Destroy (gameObject);
+        if (photonView.isMine) {
+            PhotonNetwork.Destroy (gameObject);
+        } else {
+            Destroy (gameObject);
+        }
+    }
+
+    private System.Collections.IEnumerator WaitThenExplode(float waitTime)
+    {
+        yield return new WaitForSeconds (waitTime);
+        Explode ();
     }
 
 
@@ -80,7 +91,11 @@ public class NetworkedProjectile : Photon.MonoBehaviour
             }
         }
 
-        Destroy (gameObject, 3f);
+        if (photonView.isMine) {
+            StartCoroutine (WaitThenExplode (3f));
+        } else {
+            Destroy (gameObject, 3f);
+        }
     }
 
     void OnTriggerEnter(Collider c)

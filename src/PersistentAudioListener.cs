@@ -1,6 +1,6 @@
 /*
- * Keeps one audio listener object alive across scene loads. Move repositions the one that woke
- * last and does nothing before any exists.
+ * Keeps one audio listener object alive across scene loads: a later one is destroyed as it wakes.
+ * Move repositions the one kept and does nothing before any exists.
  */
 using UnityEngine;
 
@@ -9,6 +9,10 @@ public class PersistentAudioListener : MonoBehaviour {
     private static PersistentAudioListener pal;
     
 	void Awake () {
+        if (pal != null && pal != this) {
+            Destroy (gameObject);
+            return;
+        }
         DontDestroyOnLoad (gameObject);
         pal = this;
 	}

@@ -69,7 +69,7 @@ public class PlayerList : MonoBehaviour {
 			}
 		}
 
-		if(PhotonNetwork.room != null && GetComponentsInChildren<MatchInfoEntry>().Length < PhotonNetwork.room.maxPlayers && inviteEntry != null) {
+		if(PhotonNetwork.room != null && scoreboardEntries.Count < PhotonNetwork.room.maxPlayers && inviteEntry != null) {
 			inviteEntry.SetActive(true);
 			inviteEntry.GetComponent<RectTransform>().SetAsLastSibling();
 		}

@@ -90,7 +90,7 @@ public class PromoButton : MonoBehaviour
 
     private IEnumerator FetchInfo()
     {
-        string destUrl = destinationQueryUrl_and;
+        string destUrl = Application.platform == RuntimePlatform.IPhonePlayer ? destinationQueryUrl_ios : destinationQueryUrl_and;
 
         WWW wwwTexture = new WWW(textureQueryUrl);
         yield return wwwTexture;

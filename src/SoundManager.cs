@@ -69,7 +69,13 @@ public class SoundManager : MonoBehaviour
 			if (entry.gameSound == sound)
 			{
 				soundManager.audioSource2D.loop = true;
-				soundManager.audioSource2D.PlayOneShot(entry.soundClip,vol);
+				// Called every frame while wanted: the loop starts once and goes on until StopSound2D.
+				if (soundManager.audioSource2D.clip != entry.soundClip || !soundManager.audioSource2D.isPlaying)
+				{
+					soundManager.audioSource2D.clip = entry.soundClip;
+					soundManager.audioSource2D.volume = vol;
+					soundManager.audioSource2D.Play();
+				}
 				return;
 			}
 		}
@@ -81,6 +87,7 @@ public class SoundManager : MonoBehaviour
 		{
 			soundManager.audioSource2D.Stop();
 		}
+		soundManager.audioSource2D.volume = 1f;
 	}
 
 	private bool fading = false;
@@ -91,6 +98,9 @@ public class SoundManager : MonoBehaviour
 
 	public static void PlayMenuMusic()
 	{
+		// A play request ends a fade-out that is still going.
+		soundManager.fading = false;
+		soundManager.menuMusic.volume = 1f;
 		if (!soundManager.menuMusic.isPlaying)
 		{
 			soundManager.menuMusic.Play();

@@ -12,6 +12,8 @@ public class StartScrollAtZero : MonoBehaviour
 		sr = GetComponent<ScrollRect>();
 		if (sr != null && animateIn)
 			StartCoroutine(AnimateIn());
+		else if (sr != null)
+			sr.horizontalNormalizedPosition = sr.verticalNormalizedPosition = 0f;
 	}
 
 	IEnumerator AnimateIn()

@@ -103,7 +103,9 @@ public class Timeline<T>
 			}
 		}
 
-		if (e.t < timeline[0].t) {
+		if (EqualsTime(e.t, timeline[0].t)) {
+			timeline[0] = e;
+		} else if (e.t < timeline[0].t) {
 			timeline.Insert(0, e);
 		} else if (e.t > timeline[timeline.Count-1].t) {
 			timeline.Add(e);

@@ -56,8 +56,8 @@ public class TrophiesManager : MonoBehaviour
 	}
 
 	// they could close the game at any point, save info
-	private void OnApplicationPause(bool hasFocus) {
-		if (hasFocus) { // only want to save when the application is switched out, not when coming back in to it.
+	private void OnApplicationPause(bool pause) {
+		if (!pause) { // only want to save when the application is switched out, not when coming back in to it.
             return;
 		}
 		Save();

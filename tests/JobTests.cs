@@ -239,10 +239,18 @@ namespace Game.Tests
             Assert.InRange(me.transform.position.z - from.z, 1f, 2f);
 
             string victim = ShootABot();
+            // A held attack stick shows the aim indicator, and a reset of the input forgets the stick.
+            Run("touch 1 0.75 0.5 down", "touch 1 0.8 0.5 move");
+            Frames(2);
+            Assert.True(Field(me, "aimIndicator").activeSelf);
+            InputManager.Instance().Reset();
+            Assert.Equal(Vector2.zero, InputManager.AttackInput());
 
             Assert.Equal(50, Mine().xp);
             KillReport report = Object.FindObjectsOfType<KillReport>().Single(r => ((Text)r.Get("killerName")).text == PhotonNetwork.player.name);
             Assert.Equal(victim, ((Text)report.Get("killeeName")).text);
+            // A pickup grid whose side is a whole number of spacings has a row on each edge.
+            Object.FindObjectOfType<Arena>().photonView.RPC("ConstructXpGrid", PhotonTargets.All, Vector3.zero, new Vector3(6f, 0f, 0f), new Vector3(0f, 0f, 6f), 0.25f, 0.25f);
             Assert.Equal(0, Engine.ExceptionCount);
         }
 
@@ -256,7 +264,13 @@ namespace Game.Tests
             Frames(1);
             Assert.Equal(1, GameController.XpToLevel(Mine().xp));
             Assert.True(selector.Showing());
+            // The reels' ratchet loops on the 2D source while they turn and stops with them.
+            AudioSource source2D = (AudioSource)Object.FindObjectOfType<SoundManager>().Get("audioSource2D");
+            Frames(5);
+            Assert.True(source2D.isPlaying && source2D.loop);
+            Assert.Equal(new[] { "PerkSelect_Ratchet" }, AudioSource.Played.Where(n => n == "PerkSelect_Ratchet"));
             Until(() => ((Button[])selector.Get("buttons")).All(b => b.enabled), 150);
+            Assert.False(source2D.isPlaying);
             PerkManager.PerkDefinition offered = (PerkManager.PerkDefinition)selector.Get("perk1");
             Run("press PerkSelector.SelectPerk 1");
 
@@ -296,6 +310,15 @@ namespace Game.Tests
                 return MatchManager.Instance().ScoresList().Any(e => e.aiPhotonViewId >= 0 && e.kills > 0);
             }, 1200);
             ScoreboardEntry dead = MatchManager.Instance().ScoresList().Find(e => e.deaths > 0);
+            // A second hitter within three seconds of a target change is refused, and the aim stays on the target.
+            AIController hitBot = Object.FindObjectsOfType<AIController>().First(b => b.state.name != "fleeing" && b.state.name != "dead");
+            AIPlayer bot = (AIPlayer)hitBot.Get("aiPlayer");
+            NetworkedPlayer second = Object.FindObjectsOfType<NetworkedPlayer>().First(p => p != bot && p != NetworkedPlayer.myPlayer);
+            second.level = 18;
+            hitBot.Hit(NetworkedPlayer.myPlayer);
+            hitBot.Hit(second);
+            Assert.NotSame(second, hitBot.target);
+            Assert.Equal(hitBot.target == null ? 0f : Mathf.Clamp01(hitBot.target.level / 18f), bot.aimStrength);
             Frames(200);
 
             Assert.Contains("wander", states);
@@ -335,6 +358,10 @@ namespace Game.Tests
             Run("press MenuMatchOverMP.FreeCoinsPressed");
             Until(() => GameController.numCoins == 101, 240);
             Assert.Contains("+60", Texts());
+            // Going to the background saves the trophy kills.
+            Engine.Pause(true);
+            PlayerPrefs.Reload();
+            Assert.Equal(1, PlayerPrefs.GetInt("curTrophyKills", 0));
         }
 
         [Fact]
@@ -379,6 +406,7 @@ namespace Game.Tests
             HeadPanelEntry entry = Object.FindObjectsOfType<HeadPanelEntry>().First(e => (string)e.Get("id") != Head.SelectedHeadId() && !(bool)e.Get("locked"));
             entry.OnButtonPressed();
             Frames(1);
+            Assert.Same(entry, ((HeadPanel)entry.Get("headPanel")).GetComponentsInChildren<HeadPanelEntry>(true).Single(e => ((GameObject)e.Get("selectedImage")).activeSelf));
             Assert.Equal((string)entry.Get("id"), PlayerPrefs.GetString("selectedHead"));
             Assert.Equal((string)entry.Get("id"), ((Transform)SoldierStand.Instance().Get("bodyParent")).GetComponentInChildren<Head>().id);
 

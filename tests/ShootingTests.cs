@@ -81,10 +81,14 @@ namespace Game.Tests
         public void StandardShotLowersTheHealthOfThePlayerItReaches()
         {
             AIPlayer target = Bot(0f, 5f);
-            Shoot(Shot());
+            AIPlayer shooter = Shoot(Shot());
 
             Frames(40);
 
+            Assert.Equal(0.75f, target.health, 3);
+            // A special started before its descriptor has come waits for it and fires nothing.
+            ((FireEffect)shooter.Get("fireEffect")).StartSpecial();
+            Frames(70);
             Assert.Equal(0.75f, target.health, 3);
             Assert.Equal(0, Engine.ExceptionCount);
         }

@@ -138,6 +138,10 @@ namespace Game.Tests
 
             Assert.False(((GameObject)menu.Get("vidButton")).activeSelf);
             Assert.False(AdController.inAd);
+            // A video that the network then fails to show leaves the game out of the ad.
+            AdController.inAd = true;
+            Heyzap.HZIncentivizedAd.Show();
+            Assert.False(AdController.inAd);
         }
 
         [Fact]

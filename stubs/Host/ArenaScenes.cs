@@ -11,8 +11,7 @@ namespace Host
     public static class ArenaScenes
     {
         // Arena.InitXP lays its pickup grid over the floor turned 45 degrees: both sides of that grid
-        // are (width + depth) / sqrt 2 long, and its loops fit the grid's arrays when that length over
-        // the 1.5 spacing is about halfway between whole numbers, as it is for these sizes.
+        // are (width + depth) / sqrt 2 long.
         public static void Build(Level level)
         {
             float width = level == Level.AIRPORT ? 34f : level == Level.DESERT ? 30.23f : 26.46f;
