@@ -91,11 +91,7 @@ public class NetworkedProjectile : Photon.MonoBehaviour
             }
         }
 
-        if (photonView.isMine) {
-            StartCoroutine (WaitThenExplode (3f));
-        } else {
-            Destroy (gameObject, 3f);
-        }
+        StartCoroutine (WaitThenExplode (3f));
     }
 
     void OnTriggerEnter(Collider c)
