@@ -353,10 +353,10 @@ public class Arena : Photon.PunBehaviour {
 
         // rpc the magnet visual
         if (magnet) {
-            PhotonView networkedPlayer = PhotonView.Find(networkedPlayerViewId);
-            if (networkedPlayer != null) {
+            PhotonView networkedPlayerView = PhotonView.Find(networkedPlayerViewId);
+            if (networkedPlayerView != null) {
                 foreach(PhotonPlayer p in PhotonNetwork.playerList) {
-                    bool isOwner = networkedPlayer.owner == p;
+                    bool isOwner = networkedPlayerView.owner == p;
                     bool isAI = aiPhotonViewId >= 0;
                     // if the networked player is AI, the RPC will be sent to the master client
                     // which always owns all ais. so we need to allow that.
@@ -368,7 +368,7 @@ public class Arena : Photon.PunBehaviour {
         }
 
         photonView.RPC("RegenerateXp", PhotonTargets.All, (int)xpGrid[x, z].state);
-        photonView.RPC("ToggleXpPickup", PhotonTargets.All, new object[] { x, z, 0, false });
+        photonView.RPC("ToggleXpPickup", PhotonTargets.All, new object[] { x, z, (int)PickupXP.State.OFF, false });
 
         // if on tutorial arena and we just picked up xp/health, inform tutorial manager of pickup
         // triggering tutorial step.
@@ -383,9 +383,9 @@ public class Arena : Photon.PunBehaviour {
     [PunRPC]
     public void ShowMagnetPickup(int x, int z, int playerViewId, bool xp) {
         if (!xpSetUp || xpGrid == null || x >= xpGrid.GetLength(0) || z >= xpGrid.GetLength(1)) { return; }
-        PhotonView playerPhotonGO = PhotonView.Find(playerViewId);
-        if (playerPhotonGO != null) {
-            NetworkedPlayer player = playerPhotonGO.GetComponent<NetworkedPlayer>();
+        PhotonView playerView = PhotonView.Find(playerViewId);
+        if (playerView != null) {
+            NetworkedPlayer player = playerView.GetComponent<NetworkedPlayer>();
             if (player != null && player.IsAlive() && !player.isDead) {
                 PickupXpMagnet m = Instantiate(
                     xpPickupMagnetPrefab.gameObject,
@@ -407,9 +407,9 @@ public class Arena : Photon.PunBehaviour {
     [PunRPC]
     public void ShowMagnetCoin(Vector3 position, Quaternion rotation, int playerViewId) {
         position.y = 0;
-        PhotonView playerPhotonGO = PhotonView.Find(playerViewId);
-        if (playerPhotonGO != null) {
-            NetworkedPlayer player = playerPhotonGO.GetComponent<NetworkedPlayer>();
+        PhotonView playerView = PhotonView.Find(playerViewId);
+        if (playerView != null) {
+            NetworkedPlayer player = playerView.GetComponent<NetworkedPlayer>();
             if (player != null && player.IsAlive() && !player.isDead) {
                 PickupXpMagnet m = Instantiate(
                     coinMagnetPrefab.gameObject,
@@ -568,8 +568,7 @@ public class Arena : Photon.PunBehaviour {
         if (spawnPoints.Length == 0) {
             return null;
         }
-        SpawnPoint randomSpawnPoint = spawnPoints[UnityEngine.Random.Range(0, spawnPoints.Length)];
-        return randomSpawnPoint;
+        return spawnPoints[UnityEngine.Random.Range(0, spawnPoints.Length)];
     }
 
     void Update() {
@@ -583,20 +582,20 @@ public class Arena : Photon.PunBehaviour {
         if (PhotonNetwork.isMasterClient == true) {
             int coinCount = 1 + fromPlayerLevel / 5;
             if (coinCount == 1) {
-                Rigidbody coin = ((GameObject)PhotonNetwork.Instantiate(
+                Rigidbody coin = PhotonNetwork.Instantiate(
                         "Prefabs/Pickups/CoinPickup", position, Quaternion.identity, 0
-                )).GetComponent<Rigidbody>();
+                ).GetComponent<Rigidbody>();
                 coin.velocity = (Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0) * Vector3.forward) * UnityEngine.Random.Range(3f, 6f);
                 coin.angularVelocity = UnityEngine.Random.rotation * Vector3.forward * 30;
             } else {
                 // distribute all evenly
                 float init_rot = UnityEngine.Random.Range(0f, 360f);
                 for (int i = 0; i < coinCount; ++i) {
-                    Rigidbody coin = ((GameObject)PhotonNetwork.Instantiate(
+                    Rigidbody coin = PhotonNetwork.Instantiate(
                         "Prefabs/Pickups/CoinPickup",
                         position + (Quaternion.Euler(0, init_rot + i * 360f / coinCount + UnityEngine.Random.Range(-10f, 10f), 0) * Vector3.forward) * 2,
                         Quaternion.identity, 0
-                    )).GetComponent<Rigidbody>();
+                    ).GetComponent<Rigidbody>();
                     coin.velocity = (Quaternion.Euler(0, i * 360f / coinCount, 0) * Vector3.forward) * UnityEngine.Random.Range(3f, 6f);
                     coin.angularVelocity = UnityEngine.Random.rotation * Vector3.forward * 30;
                 }

@@ -54,7 +54,7 @@ public class BulletTracer : MonoBehaviour
     // Pending hand-backs to the pool: 1 after a wall or the range, 2 after a player; Init kills them all.
     protected Job[] destroyJobs = new Job[3];
 
-    private const int worldLayer = 10;
+    protected const int worldLayer = 10;
     private const float crossing = 0.01f;
     private int playerMask;
     private bool doesHit;

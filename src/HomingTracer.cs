@@ -27,7 +27,7 @@ public class HomingTracer : BulletTracer
     {
         if (didHit)
             return;
-        if (c.collider.gameObject.layer == 10)
+        if (c.collider.gameObject.layer == worldLayer)
         {
             if (destroyEffect != null)
             {
@@ -82,14 +82,13 @@ public class HomingTracer : BulletTracer
                 NetworkedPlayer np = players[i];
                 if (!np.IsAlive() || np == shooter)
                     continue;
-                Vector3 v = np.transform.position + (Vector3.up * 0.5f) - transform.position;
-                float a = Vector3.Angle(new Vector3(transform.forward.x, 0, transform.forward.z), new Vector3(v.x, 0, v.z));
+                Vector3 toPlayer = np.transform.position + (Vector3.up * 0.5f) - transform.position;
+                float angle = Vector3.Angle(new Vector3(transform.forward.x, 0, transform.forward.z), new Vector3(toPlayer.x, 0, toPlayer.z));
                 float visibleAngle = firstTarget ? 85 : 60;
-                if (a <= visibleAngle)
+                if (angle <= visibleAngle)
                 {
-                    int l = 1 << 10;
-                    bool visible = !Physics.Raycast(transform.position, v.normalized, v.magnitude, l);
-                    if (visible && (target == null || v.sqrMagnitude < (target.transform.position + (Vector3.up * 0.5f) - transform.position).sqrMagnitude))
+                    bool visible = !Physics.Raycast(transform.position, toPlayer.normalized, toPlayer.magnitude, 1 << worldLayer);
+                    if (visible && (target == null || toPlayer.sqrMagnitude < (target.transform.position + (Vector3.up * 0.5f) - transform.position).sqrMagnitude))
                     {
                         target = np;
                         firstTarget = false;
@@ -107,9 +106,9 @@ public class HomingTracer : BulletTracer
             if(toTarget != Vector3.zero)
                 transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(toTarget, Vector3.up), Time.deltaTime * 360f);
         }
-        float d = Time.deltaTime * adjustedSpeed;
-        distanceTravelled += d;
-        transform.position += transform.forward * d;
+        float step = Time.deltaTime * adjustedSpeed;
+        distanceTravelled += step;
+        transform.position += transform.forward * step;
     }
 
     public override void Cast(bool doesHit, Collider[] ignore = null)

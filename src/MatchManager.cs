@@ -83,11 +83,11 @@ public class MatchManager : Photon.PunBehaviour
         StartCoroutine(this.MasterSwitchLoop());
 
         MenusManager.Instance().CloseAllMenus();
-        this.photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, 0, PhotonNetwork.player, -1, 0, 0, 0);
+        this.photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, (int)ScoreboardOp.UpdateScores, PhotonNetwork.player, -1, 0, 0, 0);
 
         if (PhotonNetwork.isMasterClient)
         {
-            this.photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, 0, PhotonNetwork.player, -1, 0, 0, 0);
+            this.photonView.RPC("UpdateMatchScoreboard", PhotonTargets.All, (int)ScoreboardOp.UpdateScores, PhotonNetwork.player, -1, 0, 0, 0);
             this.CreateAIs(UnityEngine.Random.Range(3, 7), true);
         }
 
@@ -359,7 +359,7 @@ public class MatchManager : Photon.PunBehaviour
         }
 
         var playerScoreboardEntry = new ScoreboardEntry();
-        bool foundWinner = false;
+        bool foundPlayer = false;
 
         foreach (var entry in this.scoreboardEntries)
         {
@@ -367,11 +367,11 @@ public class MatchManager : Photon.PunBehaviour
                 && (entry.aiPhotonViewId == aiPhotonViewId))
             {
                 playerScoreboardEntry = entry;
-                foundWinner = true;
+                foundPlayer = true;
                 break;
             }
         }
-        if (foundWinner)
+        if (foundPlayer)
         {
             this.photonView.RPC("UpdateMatchScoreboard", 
                 PhotonTargets.All, (int)ScoreboardOp.UpdateScores, 
@@ -518,8 +518,7 @@ public class MatchManager : Photon.PunBehaviour
 
         if (killer != null)
         {
-            var currentChatManager = UIManager.Instance();
-            currentChatManager.photonView.RPC("ReportKill", PhotonTargets.All, killer, killerAiPhotonViewId, killee,
+            UIManager.Instance().photonView.RPC("ReportKill", PhotonTargets.All, killer, killerAiPhotonViewId, killee,
                 killeeAiPhotonViewId, killType);
         }
 

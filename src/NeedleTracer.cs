@@ -29,7 +29,7 @@ public class NeedleTracer : BulletTracer
         {
             return;
         }
-        if (c.collider.gameObject.layer == 10)
+        if (c.collider.gameObject.layer == worldLayer)
         {
             ObjectPoolManager.CreatePooled(destroyEffect, transform.position, transform.rotation);
             adjustedSpeed = 0;
@@ -44,7 +44,7 @@ public class NeedleTracer : BulletTracer
             {
                 if (doesHit)
                 {
-                    np.photonView.RPC("HitCheck", np.photonView.owner ?? PhotonNetwork.masterClient, damage, transform.position, transform.forward, shooter.photonView.viewID, shooter.AiPhotonViewId(), (double)0f, PhotonNetwork.time, lastingEffectMask);
+                    np.photonView.RPC("HitCheck", np.photonView.owner ?? PhotonNetwork.masterClient, damage, transform.position, transform.forward, shooter.photonView.viewID, shooter.AiPhotonViewId(), 0.0, PhotonNetwork.time, lastingEffectMask);
                     PhotonNetwork.SendOutgoingCommands();
                 }
                 ObjectPoolManager.CreatePooled(destroyEffect, transform.position, transform.rotation);
@@ -76,7 +76,7 @@ public class NeedleTracer : BulletTracer
                 Vector3 distCheckFor = np.transform.position + Vector3.up * 0.5f - transform.position;
                 float angle = Vector3.Angle(new Vector3(transform.forward.x, 0, transform.forward.z), new Vector3(distCheckFor.x, 0, distCheckFor.z));
                 
-                bool blocked = Physics.Raycast(transform.position, distCheckFor.normalized, distCheckFor.magnitude, 1 << 10);
+                bool blocked = Physics.Raycast(transform.position, distCheckFor.normalized, distCheckFor.magnitude, 1 << worldLayer);
 
                 if (angle <= (firstTarget ? 85 : 60) && !blocked)
                 {

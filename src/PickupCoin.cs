@@ -80,7 +80,7 @@ public class PickupCoin : Photon.MonoBehaviour {
 						}
 					}
 				} else {
-					networkedPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, 0);
+					networkedPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, (int)NetworkedPlayer.VisualEffectType.COIN_PICKUP);
 				}
 			}
 

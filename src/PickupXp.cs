@@ -94,7 +94,7 @@ public class PickupXP : MonoBehaviour {
 				switch (state) {
 				case State.XP:
 					// RPC visual for local environment (AI have no effect)
-					networkedPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, 2);
+					networkedPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, (int)NetworkedPlayer.VisualEffectType.XP_PICKUP);
 
 					// Checkin this boss's xp with mummy
 					parentArena.photonView.RPC("PickUpXp", PhotonTargets.MasterClient, xInd, zInd, PhotonNetwork.player, networkedPlayer.AiPhotonViewId(), (int)(10 * networkedPlayer.XpMultiplier()), networkedPlayer.photonView.viewID, false);
@@ -102,7 +102,7 @@ public class PickupXP : MonoBehaviour {
 					break;
 				case State.HEALTH:
 					// RPC visual for local environment (AI have no effect)
-					networkedPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, 1);
+					networkedPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, (int)NetworkedPlayer.VisualEffectType.HEALTH_PICKUP);
 
 					// Checkin this boss with mummy
 					networkedPlayer.AddHealth(0.25f);

@@ -58,11 +58,11 @@ public class PickupXpMagnet : MonoBehaviour {
 			} else {
 				// arrived: show the pickup effect
 				if(isCoin) {
-					targetPlayer.ShowVisualEffect(0);
+					targetPlayer.ShowVisualEffect((int)NetworkedPlayer.VisualEffectType.COIN_PICKUP);
 				} else if(xpVisual != null && xpVisual.activeSelf) {
-					targetPlayer.ShowVisualEffect(2);
+					targetPlayer.ShowVisualEffect((int)NetworkedPlayer.VisualEffectType.XP_PICKUP);
 				} else if(healthVisual != null && healthVisual.activeSelf) {
-					targetPlayer.ShowVisualEffect(1);
+					targetPlayer.ShowVisualEffect((int)NetworkedPlayer.VisualEffectType.HEALTH_PICKUP);
 				}
 				Destroy(gameObject);
 			}

@@ -23,7 +23,7 @@ public class TutorialArena : Arena
             {
                 if (xpGrid[i, j] != null && UnityEngine.Random.Range(0.0f, 1.0f) < prob)
                 {
-                    photonView.RPC("ToggleXpPickup", PhotonTargets.All, i, j, 1, true);
+                    photonView.RPC("ToggleXpPickup", PhotonTargets.All, i, j, (int)PickupXP.State.XP, true);
                 }
             }
         }

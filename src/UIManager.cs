@@ -223,7 +223,7 @@ public class UIManager : Photon.PunBehaviour
     }
     public void RefreshPlayerList(List<ScoreboardEntry> scores)
     {
-        TopDog topDogPlayer = new TopDog();
+        TopDog topDog = new TopDog();
         int topScore = -1;
         for (int i = 0; i < scores.Count; i++)
         {
@@ -231,8 +231,8 @@ public class UIManager : Photon.PunBehaviour
             // human's entry (the break below), so only entries up to it compete for leader.
             if (scores[i].xp > topScore)
             {
-                topDogPlayer.photonPlayer = scores[i].player;
-                topDogPlayer.aiPhotonViewId = scores[i].aiPhotonViewId;
+                topDog.photonPlayer = scores[i].player;
+                topDog.aiPhotonViewId = scores[i].aiPhotonViewId;
                 topScore = scores[i].xp;
             }
 
@@ -252,7 +252,7 @@ public class UIManager : Photon.PunBehaviour
                     {
                         // The effect is sent to every client through the local player's own view,
                         // and only when that player object exists.
-                        NetworkedPlayer.myPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, 3);
+                        NetworkedPlayer.myPlayer.photonView.RPC("ShowVisualEffect", PhotonTargets.All, (int)NetworkedPlayer.VisualEffectType.LEVEL_UP);
                     }
                 }
                 break;
@@ -273,8 +273,8 @@ public class UIManager : Photon.PunBehaviour
         //if only one person has that xp, topDog is legit.
         if (numWithSameXP == 1 && topScore != -1)
         {
-            NetworkedPlayer.leaderPhotonPlayer = topDogPlayer.photonPlayer;
-            NetworkedPlayer.leaderAiPhotonViewId = topDogPlayer.aiPhotonViewId;
+            NetworkedPlayer.leaderPhotonPlayer = topDog.photonPlayer;
+            NetworkedPlayer.leaderAiPhotonViewId = topDog.aiPhotonViewId;
         }
 
         // The divider, the out-of-top-five row and both ellipsis markers are cleared on every
