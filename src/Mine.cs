@@ -257,7 +257,7 @@ public class Mine : Photon.MonoBehaviour
             {
                 damagedPlayers.Add(np);
                 
-                np.photonView.RPC("HitCheck", (np is AIPlayer) ? PhotonNetwork.masterClient : np.photonView.owner, damage, transform.position, np.transform.position - transform.position, owner.photonView.viewID, owner.AiPhotonViewId(), (double)0f, PhotonNetwork.time, (int)CollisionResponse.None);
+                np.photonView.RPC("HitCheck", (np is AIPlayer) ? PhotonNetwork.masterClient : np.photonView.owner, damage, transform.position, np.transform.position - transform.position, owner.photonView.viewID, owner.AiPhotonViewId(), 0.0, PhotonNetwork.time, (int)CollisionResponse.None);
             }
         }
 

@@ -46,7 +46,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
     [SerializeField] protected FireEffect fireEffect;
 
     [SerializeField] private HealthBar healthBar;
-    private float healthRegenSpeed = 0.05f;
+    private float healthRegenSpeed = PerkManager.defaultHealthRegenSpeed;
 
     [SerializeField] private GameObject flameEffect;
 
@@ -562,8 +562,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
     [PunRPC]
     protected void ApplyPickup(int pickupType)
     {
-        PickupType pt = (PickupType) pickupType;
-        switch (pt)
+        switch ((PickupType) pickupType)
         {
             case PickupType.INSTANT_HEALTH:
                 if (isDead || health <= 0)
@@ -1268,7 +1267,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
         {
             health = Mathf.Clamp(health + amount, health, maxHealth);
 
-            photonView.RPC("ApplyLastingEffect", PhotonTargets.All, 3, -1, -1);
+            photonView.RPC("ApplyLastingEffect", PhotonTargets.All, (int)FireEffect.LastingEffectType.HEALTH_DRAIN_GIVE, -1, -1);
         }
     }
 
@@ -1302,8 +1301,8 @@ public class NetworkedPlayer : Photon.PunBehaviour
         avgDmg += damage;
 
         int armorLevel = activePerks.ContainsKey(PerkType.PLAYER_ARMOR) ? activePerks[PerkType.PLAYER_ARMOR] : 0;
-        bool isThreat = !((lastingEffectMask & (1 << 5)) == 0);
-        float dmgResistance = PerkManager.ArmorDamageResistance(armorLevel, isThreat);
+        bool isLaser = !((lastingEffectMask & (1 << (int)FireEffect.LastingEffectType.LASER)) == 0);
+        float dmgResistance = PerkManager.ArmorDamageResistance(armorLevel, isLaser);
         damage *= 1 - dmgResistance;
 
         if (photonView.isMine && AiPhotonViewId() < 0)
@@ -1316,7 +1315,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             body.TakeDamage(100f, hitDirection);
         }
 
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < (int)FireEffect.LastingEffectType.COUNT; i++)
         {
             if ((lastingEffectMask & (1 << i)) != 0)
             {
@@ -1342,7 +1341,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             }
         }
 
-        if ((lastingEffectMask & (1 << 4)) != 0)
+        if ((lastingEffectMask & (1 << (int)FireEffect.LastingEffectType.HEALTH_DRAIN_TAKE)) != 0)
         {
             // health is drained
         
@@ -2037,13 +2036,13 @@ public class NetworkedPlayer : Photon.PunBehaviour
         Vector3 finalVelocity = displacement * walkSpeedSelected * speedMultiplier * sizeSpeedMultiplier *
             perkSpeedMultiplier * Time.deltaTime;
 
-        Vector3 aimTarget = transform.position + finalVelocity;
+        Vector3 moveTarget = transform.position + finalVelocity;
         
         Quaternion lookRotation = body != null && body.bodyPivot != null
             ? Quaternion.Lerp(displacement == Vector3.zero ? body.bodyPivot.rotation : Quaternion.LookRotation(finalVelocity.normalized, Vector3.up),
                 body.bodyPivot.rotation, (Time.time < lastAim + 0.5f ? 0.9f : (displacement == Vector3.zero ? 0.7f : 0.3f))) : Quaternion.identity;
 
-        UnityEngine.AI.NavMesh.SamplePosition(aimTarget, out navMeshHit0, Mathf.Infinity, -1);
+        UnityEngine.AI.NavMesh.SamplePosition(moveTarget, out navMeshHit0, Mathf.Infinity, -1);
 
         if (navMeshHit0.distance > 3) // too far
         {
@@ -2056,21 +2055,21 @@ public class NetworkedPlayer : Photon.PunBehaviour
             bool hitObstacles = UnityEngine.AI.NavMesh.Raycast(transform.position, navMeshHit0.position, out navMeshHit1, -1);
             if (hitObstacles)
             {
-                aimTarget = navMeshHit1.position;
+                moveTarget = navMeshHit1.position;
             }
             else
             {
-                aimTarget = navMeshHit0.position;
+                moveTarget = navMeshHit0.position;
             }
         }
         else
         {
-            aimTarget = navMeshHit0.position;
+            moveTarget = navMeshHit0.position;
         }
 
         if (tutorialManager != null)
         {
-            tutorialManager.PlayerMoved(Vector3.Distance(transform.position, aimTarget));
+            tutorialManager.PlayerMoved(Vector3.Distance(transform.position, moveTarget));
 
             if (fireEffect.IsPlaying())
             {
@@ -2078,7 +2077,7 @@ public class NetworkedPlayer : Photon.PunBehaviour
             }
         }
 
-        transform.position = aimTarget;
+        transform.position = moveTarget;
 
         if (!hasAim && body != null && body.bodyPivot != null)
         {

@@ -33,7 +33,7 @@ public class ObjectPool : MonoBehaviour {
     {
         GameObject newObj;
         if (pool.Count < 1) {
-            newObj = Object.Instantiate (prefab, position, rotation) as GameObject;
+            newObj = Object.Instantiate (prefab, position, rotation);
         } else {
             newObj = pool.Dequeue ();
             newObj.transform.parent = null;

@@ -137,14 +137,14 @@ public class PerkManager : MonoBehaviour{
         }
         // The gap is clamped to 0 through 10. A gap of 0 drains 25% of the damage and a gap of 10
         // drains 5%. For example, a gap of 5 gives 15%, so damage 0.2 drains 0.03.
-        int level = taker.level - giver.level;
-        if (level < 0) {
-            level = 0;
+        int levelGap = taker.level - giver.level;
+        if (levelGap < 0) {
+            levelGap = 0;
         }
-        if (level > 10) {
-            level = 10;
+        if (levelGap > 10) {
+            levelGap = 10;
         }
-        return damage * Mathf.Lerp (defaultHealthRegenSpeed, .25f, Mathf.InverseLerp(10, 0, level));
+        return damage * Mathf.Lerp (defaultHealthRegenSpeed, .25f, Mathf.InverseLerp(10, 0, levelGap));
     }
 
     public static float WideViewOrthographicSize(int level){
