@@ -301,7 +301,7 @@ public class AIController : SimpleFSM {
                 }
                 yield break;
             }
-            yield return new WaitForSeconds(Random.Range((float)0.5, 1));
+            yield return new WaitForSeconds(Random.Range(0.5f, 1f));
         }
         // Reaching the pickup resumes wander rather than returnState.
         state = wanderState; //reached health
@@ -365,7 +365,7 @@ public class AIController : SimpleFSM {
                     state = healState;
                 }
             }
-            yield return new WaitForSeconds(Random.Range((float)2, 3));
+            yield return new WaitForSeconds(Random.Range(2f, 3f));
         }
     }
 
@@ -437,7 +437,7 @@ public class AIController : SimpleFSM {
             } else {
                 if (Time.time - lastCheck > 5) state = wanderState;
             }
-            yield return new WaitForSeconds(Random.Range((float)(0.5), (float)(1.5)));
+            yield return new WaitForSeconds(Random.Range(0.5f, 1.5f));
         }
     }
 
@@ -461,7 +461,7 @@ public class AIController : SimpleFSM {
             // (3,0,0) gives (15,0,0).
             aiPlayer.SetDestination(target.transform.position + awayFromTarget.normalized * 15);
 
-            yield return new WaitForSeconds(Random.Range((float)(0.5), (float)(1)));
+            yield return new WaitForSeconds(Random.Range(0.5f, 1f));
         }
     }
 
@@ -508,14 +508,14 @@ public class AIController : SimpleFSM {
                         + Quaternion.Euler(0, Random.Range(-15f, 15f), 0) * difference.normalized * preferredDistance);
                 }
             }
-            yield return new WaitForSeconds(Random.Range((float)(0.5), (float)(1)));
+            yield return new WaitForSeconds(Random.Range(0.5f, 1f));
         }
     }
 
     IEnumerator Wander() {
         if (aiPlayer == null) yield break;
         // The direction around the loop is chosen once per wander entry.
-        bool direction = Random.Range(0, 2) == 0; //random chance to go up or down loop
+        bool goForward = Random.Range(0, 2) == 0; //random chance to go up or down loop
         //find node nearest enough
         AIWanderLoop wl = Arena.Current().AiWanderLoop();
         if (wl == null) yield break;
@@ -532,14 +532,14 @@ public class AIController : SimpleFSM {
             // switched during an off-mesh link, so the agent is not redirected mid-traversal.
             if (distanceFromTargetSq <= 100 && aiPlayer.navAgent != null && !aiPlayer.navAgent.isOnOffMeshLink) {
                 //if it's less than X meters away, switch to the next node
-                if (direction) {
+                if (goForward) {
                     wanderTarget = wl.NextNode(wanderTarget);
                 } else {
                     wanderTarget = wl.PreviousNode(wanderTarget);
                 }
                 aiPlayer.SetDestination(wanderTarget.position);
             }
-            yield return new WaitForSeconds(Random.Range((float)(2f), (float)(2.25)));
+            yield return new WaitForSeconds(Random.Range(2f, 2.25f));
         }
     }
 
@@ -596,7 +596,7 @@ public class AIController : SimpleFSM {
                 SetTarget(closestPlayer, true);
                 if (onComplete != null) onComplete();
             }
-            yield return new WaitForSeconds(Random.Range((float)(0.5), (float)(1.5)));
+            yield return new WaitForSeconds(Random.Range(0.5f, 1.5f));
         }
     }
 

@@ -294,9 +294,9 @@ public class AIPlayer : NetworkedPlayer
 			PhotonView shooterPV = PhotonView.Find(shooterId);
 			if(shooterPV != null)
 			{
-				NetworkedPlayer n = shooterPV.GetComponentInParent<NetworkedPlayer>();
-				if(n != null)
-					aiController.Hit(n);
+				NetworkedPlayer shooter = shooterPV.GetComponentInParent<NetworkedPlayer>();
+				if(shooter != null)
+					aiController.Hit(shooter);
 			}
 		}
 	}
@@ -609,8 +609,7 @@ public class AIPlayer : NetworkedPlayer
 		{	
 			if(cancelOffMeshLink) //this master client code changed destination midway through an offmesh link
 			{
-				Vector3 snapPos = transform.position;
-				navAgent.Warp(snapPos); //so instead do the warp
+				navAgent.Warp(transform.position); //so instead do the warp
 				cancelOffMeshLink = false;
 			}
 			else if(navAgent.currentOffMeshLinkData.activated) //is activated but not yet on other side of link... therefor it's currently transversing the offmeshlink

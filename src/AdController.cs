@@ -152,7 +152,7 @@ public class AdController : MonoBehaviour
 	    Heyzap.HZIncentivizedAd.SetDisplayListener(listener);
 		
 	    //Setup the interstitial ad listener.
-	    Heyzap.HZInterstitialAd.AdDisplayListener listener2 = delegate (string adState, string adTag) 
+	    Heyzap.HZInterstitialAd.AdDisplayListener interstitialListener = delegate (string adState, string adTag) 
 	    {
 	        // Any end of an interstitial clears the flag; the 3-second coroutine started in
 	        // ShowInterstitialAd clears it too if no such event arrives.
@@ -171,7 +171,7 @@ public class AdController : MonoBehaviour
 	    };
 
 	    //Set the listener to handle everything related to interstitials.
-	    Heyzap.HZInterstitialAd.SetDisplayListener(listener2);
+	    Heyzap.HZInterstitialAd.SetDisplayListener(interstitialListener);
 		
 		Heyzap.HZIncentivizedAd.Fetch();
 	}

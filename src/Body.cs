@@ -445,7 +445,7 @@ public class Body : BodyPart
 			// based on id
 			foreach (Body b in bodies) {
 				if (b.id == id) {
-					body = Instantiate(b) as Body;
+					body = Instantiate(b);
 					break;
 				}
 			}
@@ -460,7 +460,7 @@ public class Body : BodyPart
 		// setup buttons
 		foreach (Body b in bodies) {
 			if (!b.unlisted) {
-				Body newBody = Instantiate(b) as Body;
+				Body newBody = Instantiate(b);
 				c.AddEntry(newBody);
 			}
 		}
