@@ -23,8 +23,7 @@ public class CoroutineManager : MonoBehaviour
 				_instance = FindObjectOfType (typeof(CoroutineManager)) as CoroutineManager;
 				
 				if (!_instance) {
-					GameObject obj = new GameObject("CoroutineManager");
-					_instance = obj.AddComponent<CoroutineManager>();
+					_instance = new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
 				}
 			}
 			return _instance;

@@ -13,8 +13,8 @@ public class FollowPlayer : MonoBehaviour {
     Vector3 offset;
     Vector3 playersOffset;
 
-    public void SetPlayer(NetworkedPlayer po) {
-        player = po;
+    public void SetPlayer(NetworkedPlayer networkedPlayer) {
+        player = networkedPlayer;
         transform.position = new Vector3(player.transform.position.x, transform.position.y, player.transform.position.z);
         offset = playersOffset = Vector3.zero;
         SetUpAudioListener();
@@ -44,14 +44,14 @@ public class FollowPlayer : MonoBehaviour {
         
         if (player.AttackOffset() == Vector3.zero) {
             playersOffset = Vector3.zero;
-            foreach (var q in MatchManager.Instance().NetworkedPlayers()) {
-                if (q == null || q == player || player == null || !player.IsAlive() || !q.IsAlive())
+            foreach (var other in MatchManager.Instance().NetworkedPlayers()) {
+                if (other == null || other == player || player == null || !player.IsAlive() || !other.IsAlive())
                     continue;
-                if((Vector3.Distance(player.transform.position, q.transform.position) > 21f))
+                if((Vector3.Distance(player.transform.position, other.transform.position) > 21f))
                     continue;
                 // Dividing the offset by its squared length gives direction over distance. A rival
                 // 3 units east and one 6 units north add 1/3 east and 1/6 north.
-                playersOffset += ((q.transform.position - player.transform.position) * 1f / (q.transform.position - player.transform.position).sqrMagnitude);
+                playersOffset += ((other.transform.position - player.transform.position) * 1f / (other.transform.position - player.transform.position).sqrMagnitude);
             }
             playersOffset.y = 0f;
             // When no rival counts, the vector is zero, Normalize leaves it zero and there is no

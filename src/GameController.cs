@@ -286,7 +286,7 @@ public class GameController : MonoBehaviour
         int currentLevelXp = LevelToXp(currentLevel);
         int nextLevelXp = LevelToXp(currentLevel + 1);
 
-        return Mathf.InverseLerp((float)currentLevelXp, (float)nextLevelXp, (float)xp);
+        return Mathf.InverseLerp(currentLevelXp, nextLevelXp, xp);
     }
 
 	// Use this for initialization
@@ -371,9 +371,9 @@ public class GameController : MonoBehaviour
         LeaderboardManager.LEADERBOARD_INIT_IS_INITIALIZED = true;
     }
 
-    public static void GetCoins(int num)
+    public static void GetCoins(int amount)
     {
-        numCoins += num;
+        numCoins += amount;
         PlayerPrefs.SetInt("numCoins", numCoins);
     }
 

@@ -52,9 +52,9 @@ public class GroupableObstacle : MonoBehaviour {
         Gizmos.color = Color.red;
         foreach (Collider collider in groupedColliders)
         {
-            foreach (MeshFilter renderer in collider.GetComponentsInChildren<MeshFilter>())
+            foreach (MeshFilter meshFilter in collider.GetComponentsInChildren<MeshFilter>())
             {
-                Gizmos.DrawWireMesh(renderer.sharedMesh, collider.transform.position, collider.transform.rotation, collider.transform.lossyScale);
+                Gizmos.DrawWireMesh(meshFilter.sharedMesh, collider.transform.position, collider.transform.rotation, collider.transform.lossyScale);
 
             }
         }

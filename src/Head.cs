@@ -118,12 +118,12 @@ public class Head : BodyPart
 
     public static void PopulateScrollView(Carousel c)
     {
-        UnityEngine.Object[] cloaks = Resources.LoadAll("Prefabs/BodyParts/Heads", typeof(Head));
-        foreach (Head cloak in cloaks)
+        UnityEngine.Object[] heads = Resources.LoadAll("Prefabs/BodyParts/Heads", typeof(Head));
+        foreach (Head head in heads)
         {
-            if (!cloak.unlisted)
+            if (!head.unlisted)
             {
-                Head clone = Instantiate(cloak);
+                Head clone = Instantiate(head);
                 c.AddEntry(clone);
             }
         }

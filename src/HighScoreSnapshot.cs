@@ -131,18 +131,18 @@ public class HighScoreSnapshot : MonoBehaviour
         }
     }
 
-    void makeSnapshot(string bodyId, string headId, HighScoreInfo.PerkInfo[] perks, int pose)
+    void makeSnapshot(string bodyId, string headId, HighScoreInfo.PerkInfo[] perks, int level)
     {
-        Dictionary<PerkType, int> dict = new Dictionary<PerkType, int>();
+        Dictionary<PerkType, int> perkLevels = new Dictionary<PerkType, int>();
         if (perks != null)
         {
             foreach (HighScoreInfo.PerkInfo info in perks)
             {
-                dict.Add(info.type, info.level);
+                perkLevels.Add(info.type, info.level);
             }
         }
 
-        MakeSnapshot(bodyId, headId, dict, pose);
+        MakeSnapshot(bodyId, headId, perkLevels, level);
     }
 
     public void MakeSnapshot(string bodyId, string headId, Dictionary<PerkType, int> perks, int level)

@@ -18,7 +18,7 @@ public class MatchInfoEntry : MonoBehaviour
     /// <returns>The new MatchInfoEntry</returns>
     public MatchInfoEntry MakeCopy(ScoreboardEntry se)
     {
-        MatchInfoEntry mse = ((GameObject)Instantiate(gameObject)).GetComponent<MatchInfoEntry>();
+        MatchInfoEntry mse = Instantiate(gameObject).GetComponent<MatchInfoEntry>();
         mse.transform.SetParent(transform.parent);
         mse.transform.localPosition = transform.localPosition;
         mse.transform.localScale = transform.localScale;

@@ -140,10 +140,10 @@ public class MenuMatchOverMP : Menu
 		int levelScore = level * pointsPerLevel;
 		int coinScore = coinsCollected;
 		int score = killScore + levelScore + coinScore;
-		int mscore = Mathf.Max(score, PlayerPrefs.GetInt("highScore", 0));
-		PlayerPrefs.SetInt("highScore", mscore);
+		int highScore = Mathf.Max(score, PlayerPrefs.GetInt("highScore", 0));
+		PlayerPrefs.SetInt("highScore", highScore);
 
-		TalroDor.social.LeaderboardManager.ReportScore(mscore);
+		TalroDor.social.LeaderboardManager.ReportScore(highScore);
 
 		coinsText.text = GameController.numCoins.ToString();
 
@@ -267,7 +267,7 @@ public class MenuMatchOverMP : Menu
 
 	public void DoResultsMenu()
 	{
-		int ccoins = GameController.numCoins + coinsCollected;
+		int totalCoins = GameController.numCoins + coinsCollected;
 		GiveCollectedCoins();
 
 		numRuns ++;
@@ -291,13 +291,13 @@ public class MenuMatchOverMP : Menu
 				AdController.Instance().ShowInterstitialAd();
 				adTime = Time.time + 4f;
 				doInterstitial = false;
-				noAdsButton.SetActive(ccoins < 100);
+				noAdsButton.SetActive(totalCoins < 100);
 				rewardedAdButton.SetActive(false);
 				freeCoinsButton.SetActive(false);
-				lootBoxButton.SetActive(ccoins >= 100);
+				lootBoxButton.SetActive(totalCoins >= 100);
 			}else
 			{
-				if(ccoins >= 100)
+				if(totalCoins >= 100)
 				{
 					noAdsButton.SetActive(false);
 					rewardedAdButton.SetActive(false);
@@ -367,11 +367,11 @@ public class MenuMatchOverMP : Menu
 	public void FreeCoinsPressed()
 	{
 		freeCoinsButton.SetActive(false);
-		int n = PlayerPrefs.GetInt("numPrizesGiven", 0);
-		int coins = 60 - pointsPerKill * Mathf.Min(4, n);
+		int prizesGiven = PlayerPrefs.GetInt("numPrizesGiven", 0);
+		int coins = 60 - pointsPerKill * Mathf.Min(4, prizesGiven);
 		GiveRewardedCoins(coins);
 		getCoinsText.text = "+" + coins;
-		PlayerPrefs.SetInt("numPrizesGiven", n+1);
+		PlayerPrefs.SetInt("numPrizesGiven", prizesGiven+1);
 		dmAnimator.SetTrigger("GetCoins");
 	}
 }

@@ -6,16 +6,16 @@ using UnityEngine;
 
 public class PlayerCtrl : MonoBehaviour {
 
-  private Transform _tranform;
+  private Transform _transform;
 
   private float damping = 0.1f;
 	// Use this for initialization
 	void Start() {
-    _tranform = transform;
+    _transform = transform;
 	}
 	
 	// Update is called once per frame
 	void Update() {
-    _tranform.Translate(damping * new Vector3(-Input.GetAxis("Horizontal"), 0, -Input.GetAxis("Vertical")));
+    _transform.Translate(damping * new Vector3(-Input.GetAxis("Horizontal"), 0, -Input.GetAxis("Vertical")));
 	}
 }

@@ -125,7 +125,7 @@ public class PlayerIndicators : MonoBehaviour {
 							} else {
 								edgePt = new Vector3(1f, 1f, 0f);
 							}
-						} else if(bottomPlane.Raycast(new Ray(centerPoint, farVector), out dist)) {
+						} else if(bottomPlane.Raycast(farRay, out dist)) {
 							bottomCrossing = centerPoint + farVector * dist;
 							if(bottomCrossing.x >= 0 && bottomCrossing.x <= 1) {
 								edgePt = bottomCrossing;
@@ -148,7 +148,7 @@ public class PlayerIndicators : MonoBehaviour {
 							} else {
 								edgePt = new Vector3(0f, 1f, 0f);
 							}
-						} else if(bottomPlane.Raycast(new Ray(centerPoint, farVector), out dist)) {
+						} else if(bottomPlane.Raycast(farRay, out dist)) {
 							bottomCrossing = centerPoint + farVector * dist;
 							if(bottomCrossing.x >= 0 && bottomCrossing.x <= 1) {
 								edgePt = bottomCrossing;
@@ -171,7 +171,7 @@ public class PlayerIndicators : MonoBehaviour {
 							} else {
 								edgePt = new Vector3(0f, 1f, 0f);
 							}
-						} else if(rightPlane.Raycast(new Ray(centerPoint, farVector), out dist)) {
+						} else if(rightPlane.Raycast(farRay, out dist)) {
 							rightCrossing = centerPoint + farVector * dist;
 							if(rightCrossing.y >= 0 && rightCrossing.y <= 1) {
 								edgePt = rightCrossing;
@@ -194,7 +194,7 @@ public class PlayerIndicators : MonoBehaviour {
 							} else {
 								edgePt = new Vector3(0f, 0f, 0f);
 							}
-						} else if(rightPlane.Raycast(new Ray(centerPoint, farVector), out dist)) {
+						} else if(rightPlane.Raycast(farRay, out dist)) {
 							rightCrossing = centerPoint + farVector * dist;
 							if(rightCrossing.y >= 0 && rightCrossing.y <= 1) {
 								edgePt = rightCrossing;

@@ -164,12 +164,12 @@ public class Timeline<T>
 	public void Draw(LineRenderer lr) {
 	}
 
-	public void PrintLast(int num)
+	public void PrintLast(int count)
 	{
-		if (num > timeline.Count)
-			num = timeline.Count;
-		Debug.Log("///// Last " + num.ToString() + " known values for timeline:");
-		for (int i=timeline.Count-num; i<timeline.Count; i++)
+		if (count > timeline.Count)
+			count = timeline.Count;
+		Debug.Log("///// Last " + count.ToString() + " known values for timeline:");
+		for (int i=timeline.Count-count; i<timeline.Count; i++)
 		{
 			Debug.Log("\t(" + RelativeTime(timeline[i].t) + ", " + timeline[i].v.ToString() + ")");
 		}

@@ -37,8 +37,7 @@ public class TutorialScreen : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        bool shouldShowCountdown = false;
-        shouldShowCountdown = (leftButton.isPressed && rightButton.isPressed);
+        bool shouldShowCountdown = (leftButton.isPressed && rightButton.isPressed);
         if (shouldShowCountdown)
         {
             // Show countdown 3 seconds before ready to play bunnet

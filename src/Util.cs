@@ -55,8 +55,7 @@ public class Util {
 		{
 			if(child.name == name)
 			{
-				ret = child;
-				return ret;
+				return child;
 			}
 
 			if(child.childCount > 0)

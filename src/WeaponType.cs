@@ -1,4 +1,4 @@
-// 0 is the standard weapon (NetworkedPlayer resets to it); src/ names no value.
+// 0 is the standard weapon (NetworkedPlayer resets to it); the enum names no values.
 public enum WeaponType
 {
 }
