@@ -599,16 +599,16 @@ public class Body : BodyPart
 		// compute lingering effect mask
 		int mask = 0x0;
 		if (standardAttackDescriptor.fire) {
-			mask |= 2;
+			mask |= 1 << (int)FireEffect.LastingEffectType.FIRE;
 		}
 		if (standardAttackDescriptor.tar) {
-			mask |= 4;
+			mask |= 1 << (int)FireEffect.LastingEffectType.TAR;
 		}
 		if(standardAttackDescriptor.healthDrain > 0) {
-			mask |= 16;
+			mask |= 1 << (int)FireEffect.LastingEffectType.HEALTH_DRAIN_TAKE;
 		}
 		if (standardAttackDescriptor.laser) {
-			mask |= 32;
+			mask |= 1 << (int)FireEffect.LastingEffectType.LASER;
 		}
 
 		standardAttackDescriptor.lastingEffectMask = mask;
